@@ -46,7 +46,7 @@ public class GameTests : IDisposable
     }
 
     // Every pixel is the sprite's colour inside the centred cell, and the tile's outside it.
-    void AssertDrawn(int width, int height)
+    Color AssertDrawn(int width, int height)
     {
         Call("Draw", new GameTime());
         var pixels = new Color[width * height];
@@ -58,6 +58,7 @@ public class GameTests : IDisposable
             if (pixels[i] != (cell.Contains(i % width, i / width) ? prince : tile))
                 wrong++;
         Assert.Equal((0, false, false), (wrong, tile == prince, tile == Color.CornflowerBlue));
+        return prince;
     }
 
     [Fact]
@@ -75,7 +76,16 @@ public class GameTests : IDisposable
     {
         SetField("Offset_X", 127);
         SetField("Offset_Y", 127);
-        AssertDrawn(400, 300);
+        // A sheet whose cells differ: red counts the frame, green the direction.
+        var sheet = new Texture2D(game.GraphicsDevice, 340, 612);
+        var cells = new Color[340 * 612];
+        for (int i = 0; i < cells.Length; i++)
+            cells[i] = new Color(i % 340 / 85 * 60, i / 340 / 153 * 60, 255);
+        sheet.SetData(cells);
+        SetField("mySpriteTexture", sheet);
+        SetField("Dir", 1);
+        SetField("Seq", 2);
+        Assert.Equal(new Color(120, 60, 255), AssertDrawn(400, 300));
     }
 
     [Fact]
