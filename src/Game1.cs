@@ -72,30 +72,28 @@ namespace WindowsGame1
             if (keyboard.IsKeyDown(Keys.Escape))
                 this.Exit();
             else if (keyboard.IsKeyDown(Keys.Up) == true) // Up
-            { Dir = 1; Seq = 0; pcStop = false; }
+            { Dir = 1; if (oldState.IsKeyUp(Keys.Up)) Seq = 0; pcStop = false; }
             else if (keyboard.IsKeyDown(Keys.Down) == true) // Down
-            { Dir = 0; Seq = 0; pcStop = false; } 
+            { Dir = 0; if (oldState.IsKeyUp(Keys.Down)) Seq = 0; pcStop = false; } 
             else if (keyboard.IsKeyDown(Keys.Right) == true) // Right
-            { Dir = 2; Seq = 0; pcStop = false; }
+            { Dir = 2; if (oldState.IsKeyUp(Keys.Right)) Seq = 0; pcStop = false; }
             else if (keyboard.IsKeyDown(Keys.Left) == true) // Left
-            { Dir = 3; Seq = 0; pcStop = false; }
+            { Dir = 3; if (oldState.IsKeyUp(Keys.Left)) Seq = 0; pcStop = false; }
             else if (keyboard.IsKeyDown(Keys.Space) == true && oldState.IsKeyUp(Keys.Space)) // Space
                 pcStop = !pcStop;
-            else
+
+            if (pcStop == false)
             {
-                if (pcStop == false)
+                StepDuration = StepDuration + gameTime.ElapsedGameTime.TotalMilliseconds;
+                // Each frame change waits over 300 ms of game time, so Seq cycles 0 to 3 and
+                // back to 0.
+                if (StepDuration > 300) // 以毫秒來判斷
                 {
-                    StepDuration = StepDuration + gameTime.ElapsedGameTime.TotalMilliseconds;
-                    // Each frame change waits over 300 ms of game time, so Seq cycles 0 to 3 and
-                    // back to 0.
-                    if (StepDuration > 300) // 以毫秒來判斷
-                    {
-                        StepDuration = 0; // 歸零
-                        Seq++; Seq = Seq % 4; // 变化帧数
-                    }
+                    StepDuration = 0; // 歸零
+                    Seq++; Seq = Seq % 4; // 变化帧数
                 }
             }
-            // Saved after all key checks so the next Update can detect a fresh space press.
+            // Saved after all key checks so the next Update can detect a fresh key press.
             oldState = keyboard;
 
             if (!pcStop)

@@ -102,13 +102,16 @@ public class GameTests : IDisposable
     }
 
     [Fact]
-    public void WalkingFrameMovesOnPast300Milliseconds()
+    public void WalkingFrameMovesOnPast300MillisecondsWhetherTheArrowIsHeldOrNot()
     {
         Update(16, Keys.Right);
-        Update(300);
+        Update(284, Keys.Right);
         Assert.Equal(0, Field<int>("Seq"));
-        Update(1);
+        Update(1, Keys.Right);
+        Update(16, Keys.Right);
         Assert.Equal(1, Field<int>("Seq"));
+        Update(285);
+        Assert.Equal(2, Field<int>("Seq"));
     }
 
     [Fact]
@@ -127,11 +130,9 @@ public class GameTests : IDisposable
     // The rules the jobs rest on.
 
     [Fact]
-    public void FrameWrapsFrom3To0AndHoldsWhileAnArrowIsHeldOrHeStands()
+    public void FrameWrapsFrom3To0AndHoldsWhileHeStands()
     {
         Update(16, Keys.Right);
-        Update(301, Keys.Right);
-        Assert.Equal(0, Field<int>("Seq"));
         SetField("Seq", 3);
         Update(301);
         Assert.Equal(0, Field<int>("Seq"));
