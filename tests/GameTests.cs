@@ -127,8 +127,6 @@ public class GameTests : IDisposable
         Assert.Equal((true, y), (Field<bool>("pcStop"), Field<int>("Offset_Y")));
     }
 
-    // The rules the jobs rest on.
-
     [Fact]
     public void FrameWrapsFrom3To0AndHoldsWhileHeStands()
     {
